@@ -1,0 +1,8 @@
+namespace AirFight
+{
+    public enum DamageMode
+    {
+        Arcade,
+        Realistic
+    }
+}

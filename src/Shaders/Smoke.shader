@@ -1,0 +1,12 @@
+// Placeholder art: declares the shader and the properties the scripts set; draws nothing.
+Shader "AirFight/Smoke"
+{
+    Properties
+    {
+        _Color ("Color", Color) = (1,1,1,1)
+    }
+    SubShader
+    {
+        Pass { Cull Off }
+    }
+}
