@@ -810,10 +810,8 @@ namespace AirFight
         public DamageModifiers GetFlightModifiers()
         {
             float ctrl = hydraulicEfficiency;
-            // Thrust reads only the first Engine part, not the _engines list.
-            float engineMul = _engine != null && (_engine.state == PartState.Destroyed || _engine.separated)
-                ? 0f
-                : (_engine != null ? Mathf.Lerp(1f, 0.12f, _engine.Ratio) : 1f);
+            // Thrust follows every engine: none left gives 0, otherwise their mean damage.
+            float engineMul = EnginesOut ? 0f : Mathf.Lerp(1f, 0.12f, EngineDamage01);
             // Full thrust needs at least 25% fuel; below that it scales linearly, so 10% fuel
             // gives 0.4.
             float fuelMul = Mathf.Lerp(0f, 1f, Mathf.Clamp01(totalFuel01 * 4f));

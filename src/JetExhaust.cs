@@ -14,7 +14,8 @@ namespace AirFight
     public class JetExhaust : MonoBehaviour
     {
         /// <summary>
-        /// Flame and haze are both children of tf, so tf's localScale applies to each of them.
+        /// Flame and haze are both children of tf, so tf's localScale (the radius) applies to each
+        /// of them; each keeps its own length on its own transform.
         /// </summary>
         private struct Plume
         {
@@ -286,8 +287,7 @@ namespace AirFight
                     p.flame.enabled = showFlame;
                     if (showFlame)
                     {
-                        Vector3 s = p.tf.localScale;
-                        p.tf.localScale = new Vector3(s.x, s.y, FlameLength);
+                        p.flame.transform.localScale = new Vector3(1f, 1f, FlameLength);
                         flaC.a = FlameIntensity;
                         _mpb.SetColor("_Color", flaC);
                         _mpb.SetFloat("_Scroll", ab ? 3.6f : 1.2f);
@@ -307,8 +307,7 @@ namespace AirFight
                         // Only now that a heat body is actually on screen: every frame with none
                         // on screen is a frame with no grab.
                         HeatHazeGrab.Request();
-                        Vector3 s = p.tf.localScale;
-                        p.tf.localScale = new Vector3(s.x, s.y, 2.2f + 4.2f * thr);
+                        p.haze.transform.localScale = new Vector3(1f, 1f, 2.2f + 4.2f * thr);
                         _mpb.SetFloat("_Strength", HazeStrength);
                         _mpb.SetFloat("_Scroll", 1.3f + 2.2f * thr);
                         p.haze.SetPropertyBlock(_mpb);

@@ -320,6 +320,17 @@ namespace AirFight.Tests
         }
 
         [Fact]
+        public void A_twin_jet_keeps_thrust_on_one_engine()
+        {
+            var jet = Spawn(true);
+            var engines = jet.damageSystem.parts.FindAll(p => p.type == PartType.Engine);
+            Wreck(engines[0]);
+            Assert.Equal(Mathf.Lerp(1f, 0.12f, 0.5f), jet.damageSystem.GetFlightModifiers().thrustMul, 3);
+            engines[1].Separate();
+            Assert.Equal(0f, jet.damageSystem.GetFlightModifiers().thrustMul);
+        }
+
+        [Fact]
         public void RepairAll_restores_every_part_but_keeps_the_dive_tally()
         {
             var ac = Spawn(false);

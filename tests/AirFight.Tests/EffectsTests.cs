@@ -137,6 +137,23 @@ namespace AirFight.Tests
         }
 
         [Fact]
+        public void Flame_and_haze_each_keep_their_own_length()
+        {
+            MainCamera(new Vector3(0f, 0f, -20f));
+            var jet = Spawn(true);
+            jet.core.throttle = 1f;
+            jet.afterburner = true;
+            Run(Dt);
+            var ex = jet.GetComponent<JetExhaust>();
+            foreach (var r in new[] { Renderer(jet, "Flame"), Renderer(jet, "Heat") })
+            {
+                var t = r.transform;
+                float length = Vector3.Distance(t.TransformPoint(Vector3.zero), t.TransformPoint(Vector3.back));
+                Assert.Equal(r.gameObject.name == "Flame" ? ex.FlameLength : 2.2f + 4.2f, length, 3);
+            }
+        }
+
+        [Fact]
         public void Shock_rings_show_above_the_threshold_widen_with_speed_and_hide_when_dead()
         {
             var jet = Spawn(true);
