@@ -56,6 +56,7 @@ namespace UnityEngine
             _behaviours.Clear();
             _doomed.Clear();
             Shader.ClearGlobals();
+            Screen.SetResolution(1920, 1080, true);
             Time.frameCount = 0;
             Time.time = 0f;
             Time.deltaTime = 0f;

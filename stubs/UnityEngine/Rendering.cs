@@ -2,7 +2,6 @@
 // Nothing is drawn; what the scripts hand the renderer is recorded, so it can be read back.
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine.Rendering;
 
@@ -21,6 +20,12 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+        }
     }
 
     public static class SystemInfo
@@ -99,6 +104,7 @@ namespace UnityEngine
 
         public static void SetGlobalTexture(string name, Texture t) { _globals[name] = t; }
         public static void SetGlobalFloat(string name, float f) { _globals[name] = f; }
+        public static Texture GetGlobalTexture(string name) { return _globals.TryGetValue(name, out var v) ? v as Texture : null; }
         public static float GetGlobalFloat(string name) { return _globals.TryGetValue(name, out var v) && v is float f ? f : 0f; }
         internal static void ClearGlobals() { _globals.Clear(); }
     }

@@ -129,6 +129,15 @@ namespace AirFight.Tests
             var buffer = Assert.Single(cam.GetCommandBuffers(CameraEvent.AfterSkybox));
             Assert.True(buffer.sizeInBytes > 0);
 
+            // A new screen size reallocates the grab; shaders skip it on that frame.
+            Screen.SetResolution(1280, 720, false);
+            Run(Dt);
+            Assert.True(grab.GrabbingThisFrame);
+            Assert.Equal(0f, Shader.GetGlobalFloat("_HazeReady"));
+            Assert.Equal(320, Shader.GetGlobalTexture("_HazeGrab").width);
+            Run(Dt);
+            Assert.Equal(1f, Shader.GetGlobalFloat("_HazeReady"));
+
             cam.transform.position = new Vector3(0f, 0f, -500f);
             Run(Dt);
             Assert.False(Renderer(jet, "Heat").enabled || grab.GrabbingThisFrame);
