@@ -15,7 +15,11 @@ namespace UnityEngine
 
         internal static void Register(Object o) { _all.Add(o); }
         internal static void Add(GameObject go) { _objects.Add(go); }
-        internal static void Add(MonoBehaviour mb) { _behaviours.Add(mb); }
+        internal static void Add(MonoBehaviour mb)
+        {
+            mb.order = mb.GetType().GetCustomAttribute<DefaultExecutionOrderAttribute>()?.order ?? 0;
+            _behaviours.Add(mb);
+        }
         internal static IEnumerable<GameObject> Objects { get { return _objects; } }
         internal static void Queue(Object o, float at) { if (o != null) _doomed.Add(new KeyValuePair<Object, float>(o, at)); }
 
@@ -67,7 +71,7 @@ namespace UnityEngine
         static List<MonoBehaviour> Ordered()
         {
             return _behaviours.Where(b => !b.destroyed)
-                .OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrderAttribute>()?.order ?? 0)
+                .OrderBy(b => b.order)
                 .ThenBy(b => b.GetInstanceID()).ToList();
         }
 

@@ -119,6 +119,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<(Type, string), MethodInfo> _messages = new Dictionary<(Type, string), MethodInfo>();
         internal bool started;
+        internal int order;     // DefaultExecutionOrder, read once when the engine takes the behaviour
 
         /// Calls the named message on the script, private ones included, as the engine does.
         internal void Send(string message)
