@@ -488,8 +488,8 @@ namespace AirFight
                 float e0 = a.wingStartX, e1 = a.wingBreakX, w = a.spanX;
                 float zFlap = a.tailZBreak, tFlap = a.flapZ;
                 float cZ0 = a.cockpitZ0;
-                if (cZ0 <= tFlap) cZ0 = tFlap + len * 0.18f;
                 if (tFlap <= zFlap) tFlap = zFlap + len * 0.06f;
+                if (cZ0 <= tFlap) cZ0 = tFlap + len * 0.18f;
                 if (e1 <= e0) e1 = e0 + 0.5f;
                 if (w <= e1) w = e1 + 0.5f;
                 // Left sections mirror the right ones through the sign of x.
