@@ -42,7 +42,7 @@ namespace AirFight
         public bool BufferInstalled => _cb != null && _cam != null;
         public bool GrabbingThisFrame { get; private set; }
 
-        public float CostFraction => 16f;
+        public float CostFraction => 1f / (Div * Div);
 
         // Call per frame while something wants to sample the grab.
         public static void Request()
@@ -159,6 +159,7 @@ namespace AirFight
         private void OnDestroy()
         {
             if (_cb != null && _cam != null) _cam.RemoveCommandBuffer(CameraEvent.AfterSkybox, _cb);
+            if (_cb != null) _cb.Release();
             _cb = null;
             if (_rt != null) { _rt.Release(); Object.Destroy(_rt); _rt = null; }
             if (I == this) I = null;

@@ -265,6 +265,7 @@ namespace UnityEngine.Rendering
         public int sizeInBytes { get { return _commands.Count * CommandBytes; } }
 
         public void Clear() { _commands.Clear(); }
+        public void Release() { _commands.Clear(); }
         public void Blit(BuiltinRenderTextureType source, RenderTexture dest) { _commands.Add("Blit " + source + " " + dest.name); }
         public void SetGlobalTexture(string name, RenderTexture tex) { _commands.Add("SetGlobalTexture " + name + " " + tex.name); }
     }
