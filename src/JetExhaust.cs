@@ -96,7 +96,7 @@ namespace AirFight
             {
                 GameObject no = new GameObject("Nozzle" + i);
                 no.transform.SetParent(transform, false);
-                float x = count > 1 ? (i == 0 ? -boomX : boomX) : 0f;
+                float x = count > 1 ? (i - (count - 1) * 0.5f) * 2f * boomX : 0f;
                 no.transform.localPosition = new Vector3(x, ny, zBack);
                 no.transform.localRotation = Quaternion.identity;
                 no.transform.localScale = new Vector3(radius, radius, 1f);
