@@ -31,6 +31,7 @@ namespace AirFight
         private float _frontZ;
         private float _length;
         private Layer[] _layers;
+        private Mesh _shellMesh, _discMesh;
 
         public bool Visible { get; private set; }
 
@@ -140,8 +141,8 @@ namespace AirFight
 
             // All shells share one mesh and both discs share another. Each aircraft builds its own
             // pair.
-            Mesh sh = ShellMesh(28, 10);
-            Mesh disc = DiscMesh(28);
+            Mesh sh = _shellMesh = ShellMesh(28, 10);
+            Mesh disc = _discMesh = DiscMesh(28);
             _layers = new Layer[]
             {
                 // Three shells at decreasing radius, length and brightness.
@@ -229,11 +230,13 @@ namespace AirFight
 
         private void OnDestroy()
         {
-            // Only the materials made in Make are destroyed here. Layer objects are children of
-            // this transform.
+            // The materials made in Make and the two meshes made in Build are destroyed here. Layer
+            // objects are children of this transform.
             if (_layers == null) return;
             for (int i = 0; i < _layers.Length; i++)
                 if (_layers[i].mat != null) Destroy(_layers[i].mat);
+            Destroy(_shellMesh);
+            Destroy(_discMesh);
         }
     }
 }
