@@ -123,9 +123,8 @@ namespace AirFight
                     break;
                 case PartType.Fuel:
                     // two feed tanks in the belly
-                    var fuels = 0;
                     List<AircraftPart> l;
-                    fuels = _byType.TryGetValue(PartType.Fuel, out l) ? l.Count : 0;
+                    int fuels = _byType.TryGetValue(PartType.Fuel, out l) ? l.Count : 0;
                     // Only two slots exist. The first tank gets the 0.56 slot, and every later
                     // tank shares the 0.44 slot.
                     def.localCenter = fuels == 0
@@ -208,11 +207,11 @@ namespace AirFight
             ulong destroyedBefore = DestroyedMask();
 
             // A round that lands in the pilot's seat kills the pilot.
-            bool glass = IsPilotSeat(lp, _dims);
+            bool seatHit = IsPilotSeat(lp, _dims);
             // The seat test runs before the armour check, so a round inside the pilot box kills
             // regardless of the armour of the part it hit. The early return also skips the hit
             // marker and score.
-            if (glass)
+            if (seatHit)
             {
                 if (_pilot != null) { _pilot.ApplyDamage(_pilot.def.integrity); _pilot.hits = 3; }
                 pilotAlive = false;
@@ -274,8 +273,8 @@ namespace AirFight
             if (playerHit)
             {
                 ulong destroyedAfter = DestroyedMask();
-                bool got = (destroyedAfter & ~destroyedBefore) != 0ul;
-                GameManager.I.ReportHit(GradeHit(!_ac.alive, got, BrokenCoreCount()));
+                bool moduleLost = (destroyedAfter & ~destroyedBefore) != 0ul;
+                GameManager.I.ReportHit(GradeHit(!_ac.alive, moduleLost, BrokenCoreCount()));
             }
         }
 
@@ -340,8 +339,8 @@ namespace AirFight
 
             // Internal parts behave as if struck at a fixed 0.7 obliquity. For example, 7 mm of
             // armour needs 10 mm of fragment penetration.
-            float pAttr = best.def.armorMm / 0.7f;
-            if (pen < pAttr) return;
+            float effectiveArmour = best.def.armorMm / 0.7f;
+            if (pen < effectiveArmour) return;
 
             float dmg = 1.5f + ammo.tntEquivalent * 6f;
             best.ApplyDamage(dmg); best.RegisterHit();
@@ -389,12 +388,11 @@ namespace AirFight
                     break;
             }
 
-            // Despite its name, this flag marks a burning fuel module. Such a wing tank is not
-            // separated by its own destruction; Tick separates it once WingBurntOut reports the
-            // rest of that wing gone.
-            bool engineFire = part.def.isFuel && part.onFire;
+            // A burning fuel module on a wing is not separated by its own destruction; Tick
+            // separates it once WingBurntOut reports the rest of that wing gone.
+            bool fuelFire = part.def.isFuel && part.onFire;
             if (part.def.isWingSection && !part.separated
-                && !engineFire)
+                && !fuelFire)
                 part.Separate();
 
             // Losing a wing root drags the whole wing out with it.
@@ -402,7 +400,7 @@ namespace AirFight
                 SeparateWing(SideOf(part.type));
 
             // A burning fuel module sheds its panels only once it has separated.
-            if (!engineFire || part.separated)
+            if (!fuelFire || part.separated)
                 ShedPanels(part, worldPoint);
         }
 
@@ -486,10 +484,10 @@ namespace AirFight
                 // These clamps keep the x extents ordered (e0 < e1 < w), so root and tip widths
                 // stay positive.
                 float e0 = a.wingStartX, e1 = a.wingBreakX, w = a.spanX;
-                float zFlap = a.tailZBreak, tFlap = a.flapZ;
+                float flapZ0 = a.tailZBreak, flapZ1 = a.flapZ;
                 float cZ0 = a.cockpitZ0;
-                if (tFlap <= zFlap) tFlap = zFlap + len * 0.06f;
-                if (cZ0 <= tFlap) cZ0 = tFlap + len * 0.18f;
+                if (flapZ1 <= flapZ0) flapZ1 = flapZ0 + len * 0.06f;
+                if (cZ0 <= flapZ1) cZ0 = flapZ1 + len * 0.18f;
                 if (e1 <= e0) e1 = e0 + 0.5f;
                 if (w <= e1) w = e1 + 0.5f;
                 // Left sections mirror the right ones through the sign of x.
@@ -497,16 +495,16 @@ namespace AirFight
                 switch (t)
                 {
                     case PartType.WingRootL: case PartType.WingRootR:
-                        b = new Bounds(new Vector3(s * (e0 + e1) * 0.5f, yc, (tFlap + cZ0) * 0.5f),
-                                       new Vector3(e1 - e0, h, cZ0 - tFlap));
+                        b = new Bounds(new Vector3(s * (e0 + e1) * 0.5f, yc, (flapZ1 + cZ0) * 0.5f),
+                                       new Vector3(e1 - e0, h, cZ0 - flapZ1));
                         return true;
                     case PartType.FlapL: case PartType.FlapR:
-                        b = new Bounds(new Vector3(s * (e0 + e1) * 0.5f, yc, (zFlap + tFlap) * 0.5f),
-                                       new Vector3(e1 - e0, h, tFlap - zFlap));
+                        b = new Bounds(new Vector3(s * (e0 + e1) * 0.5f, yc, (flapZ0 + flapZ1) * 0.5f),
+                                       new Vector3(e1 - e0, h, flapZ1 - flapZ0));
                         return true;
                     case PartType.WingTipL: case PartType.WingTipR:
-                        b = new Bounds(new Vector3(s * (e1 + w) * 0.5f, yc, (zFlap + cZ0) * 0.5f),
-                                       new Vector3(w - e1, h, cZ0 - zFlap));
+                        b = new Bounds(new Vector3(s * (e1 + w) * 0.5f, yc, (flapZ0 + cZ0) * 0.5f),
+                                       new Vector3(w - e1, h, cZ0 - flapZ0));
                         return true;
                     case PartType.TailV:
                         b = new Bounds(new Vector3(0f, a.yMax - len * 0.05f, a.tailZ + len * 0.09f),
@@ -593,11 +591,11 @@ namespace AirFight
         public void Tick(float dt)
         {
             // Hydraulic damage degrades control authority.
-            float disc = 1f;
+            float hydraulicTarget = 1f;
             // Full hydraulic damage leaves 16% authority. The effect moves at 0.6 per second, so a
             // drop from 1 to 0.16 takes about 1.4 s.
-            if (_hydraulics != null) disc = Mathf.Lerp(1f, 0.16f, _hydraulics.Ratio);
-            hydraulicEfficiency = Mathf.MoveTowards(hydraulicEfficiency, disc, dt * 0.6f);
+            if (_hydraulics != null) hydraulicTarget = Mathf.Lerp(1f, 0.16f, _hydraulics.Ratio);
+            hydraulicEfficiency = Mathf.MoveTowards(hydraulicEfficiency, hydraulicTarget, dt * 0.6f);
 
             // Fuel totals.
             float cap = 0f, now = 0f;
@@ -698,17 +696,17 @@ namespace AirFight
         {
             // Capped module damage plus double integrity for each destroyed or
             // separated module, over the total integrity.
-            float denom = 0f, bComp = 0f;
+            float denom = 0f, lost = 0f;
             foreach (var p in parts)
             {
                 denom += p.def.integrity;
                 // Example: with ten parts of integrity 100, one destroyed part adds 100 + 200,
                 // giving 0.3. More than nine parts' worth of weight is needed to pass 0.9.
-                bComp += Mathf.Min(p.damage, p.def.integrity);
+                lost += Mathf.Min(p.damage, p.def.integrity);
                 if (p.separated || p.state == PartState.Destroyed)
-                    bComp += p.def.integrity * 2f;
+                    lost += p.def.integrity * TornOffWeight;
             }
-            TotalDamage01 = denom > 0f ? Mathf.Clamp01(bComp / denom) : 0f;
+            TotalDamage01 = denom > 0f ? Mathf.Clamp01(lost / denom) : 0f;
         }
 
         /// <summary>A burning wing section chars the other intact sections of the same wing.</summary>
