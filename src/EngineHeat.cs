@@ -11,8 +11,8 @@ namespace AirFight
     [System.Serializable]
     public class EngineHeat
     {
-        public float oilC = 18f;
-        public float engC = 18f;
+        public float oilC = AmbientC;
+        public float engC = AmbientC;
 
         public const float AmbientC  = 18f;
         // warning bands
