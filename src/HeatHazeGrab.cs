@@ -22,7 +22,7 @@ namespace AirFight
         /// </summary>
         private const int Div = 4;
 
-        private UnityEngine.Rendering.CommandBuffer _cb;
+        private CommandBuffer _cb;
         private RenderTexture _rt;
         private Camera _cam;
 
@@ -47,11 +47,10 @@ namespace AirFight
         // Call per frame while something wants to sample the grab.
         public static void Request()
         {
-            HeatHazeGrab g = I;
-            if (g == null || !Enabled) return;
+            if (I == null || !Enabled) return;
             // Stamping the frame number rather than setting a flag means a request left over from
             // an earlier frame can never trigger a grab.
-            g._wantFrame = Time.frameCount;
+            I._wantFrame = Time.frameCount;
         }
 
         private void Awake()
@@ -77,7 +76,7 @@ namespace AirFight
             // one buffer to the camera.
             if (cam == null || _cb != null) return;
             _cam = cam; // stored so OnDestroy can remove from it
-            _cb = new UnityEngine.Rendering.CommandBuffer();
+            _cb = new CommandBuffer();
             _cb.name = "HeatHazeGrab";
             cam.AddCommandBuffer(CameraEvent.AfterSkybox, _cb);
             Rebuild();
@@ -103,8 +102,8 @@ namespace AirFight
                 _rt = null;
             }
             // HDR when supported, so highlights above 1.0 survive the copy.
-            bool wantHalf = SystemInfo.SupportsRenderTextureFormat(RenderTextureFormat.DefaultHDR);
-            RenderTextureFormat rtFmt = wantHalf ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.Default;
+            bool hdr = SystemInfo.SupportsRenderTextureFormat(RenderTextureFormat.DefaultHDR);
+            RenderTextureFormat rtFmt = hdr ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.Default;
             _rt = new RenderTexture(w, hgt, 0, rtFmt, RenderTextureReadWrite.Default);
             _rt.name = "HazeGrab";
             _rt.filterMode = FilterMode.Bilinear;
