@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace AirFight
@@ -52,11 +53,11 @@ namespace AirFight
             // Only jets get an exhaust. An existing component is reused, and Build does nothing
             // once nozzles exist.
             if (ac == null || ac.core == null || !ac.core.isJet) return null;
-            JetExhaust js = ac.GetComponent<JetExhaust>();
-            if (js == null) js = ac.gameObject.AddComponent<JetExhaust>();
-            js._ac = ac;
-            js.Build();
-            return js;
+            JetExhaust exhaust = ac.GetComponent<JetExhaust>();
+            if (exhaust == null) exhaust = ac.gameObject.AddComponent<JetExhaust>();
+            exhaust._ac = ac;
+            exhaust.Build();
+            return exhaust;
         }
 
         private void Awake()
@@ -94,23 +95,23 @@ namespace AirFight
             _noz = new Plume[count];
             for (int i = 0; i < count; i++)
             {
-                GameObject no = new GameObject("Nozzle" + i);
-                no.transform.SetParent(transform, false);
+                GameObject nozzle = new GameObject("Nozzle" + i);
+                nozzle.transform.SetParent(transform, false);
                 float x = count > 1 ? (i - (count - 1) * 0.5f) * 2f * boomX : 0f;
-                no.transform.localPosition = new Vector3(x, ny, zBack);
-                no.transform.localRotation = Quaternion.identity;
-                no.transform.localScale = new Vector3(radius, radius, 1f);
+                nozzle.transform.localPosition = new Vector3(x, ny, zBack);
+                nozzle.transform.localRotation = Quaternion.identity;
+                nozzle.transform.localScale = new Vector3(radius, radius, 1f);
 
                 _noz[i] = new Plume {
-                    tf    = no.transform,
-                    flame = MakeRenderer(no.transform, "Flame", _flameMesh, _flameMat),
-                    haze  = MakeRenderer(no.transform, "Heat",  _hazeMesh,  _hazeMat)
+                    tf    = nozzle.transform,
+                    flame = MakeRenderer(nozzle.transform, "Flame", _flameMesh, _flameMat),
+                    haze  = MakeRenderer(nozzle.transform, "Heat",  _hazeMesh,  _hazeMat)
                 };
             }
 
-            GameObject lo = new GameObject("JetGlow");
-            lo.transform.SetParent(transform, false);
-            _glow = lo.AddComponent<Light>();
+            GameObject glowObject = new GameObject("JetGlow");
+            glowObject.transform.SetParent(transform, false);
+            _glow = glowObject.AddComponent<Light>();
             _glow.type = LightType.Point;
             _glow.color = new Color(1f, 0.66f, 0.34f, 1f);
             _glow.shadows = LightShadows.None;
@@ -200,10 +201,10 @@ namespace AirFight
         // to 0 at the far end.
         private static Mesh BuildPlumeMesh(int planes, float taper)
         {
-            System.Collections.Generic.List<Vector3> v = new System.Collections.Generic.List<Vector3>();
-            System.Collections.Generic.List<Color> c = new System.Collections.Generic.List<Color>();
-            System.Collections.Generic.List<Vector2> z = new System.Collections.Generic.List<Vector2>();
-            System.Collections.Generic.List<int> t = new System.Collections.Generic.List<int>();
+            List<Vector3> v = new List<Vector3>();
+            List<Color> c = new List<Color>();
+            List<Vector2> uv = new List<Vector2>();
+            List<int> t = new List<int>();
             for (int k = 0; k < planes; k++)
             {
                 // Angles span only PI because each quad already reaches both sides of the axis.
@@ -218,8 +219,8 @@ namespace AirFight
                 Color core = new Color(1f, 1f, 1f, 1f);
                 Color edge = new Color(1f, 1f, 1f, 0f);
                 c.Add(core); c.Add(core); c.Add(edge); c.Add(edge);
-                z.Add(new Vector2(0f, 0f)); z.Add(new Vector2(1f, 0f));
-                z.Add(new Vector2(1f, 1f)); z.Add(new Vector2(0f, 1f));
+                uv.Add(new Vector2(0f, 0f)); uv.Add(new Vector2(1f, 0f));
+                uv.Add(new Vector2(1f, 1f)); uv.Add(new Vector2(0f, 1f));
                 t.Add(basev); t.Add(basev + 1); t.Add(basev + 2);
                 t.Add(basev); t.Add(basev + 2); t.Add(basev + 3);
             }
@@ -227,7 +228,7 @@ namespace AirFight
             m.name = "JetPlume";
             m.SetVertices(v);
             m.SetColors(c);
-            m.SetUVs(0, z);
+            m.SetUVs(0, uv);
             m.SetTriangles(t, 0, false);
             m.RecalculateBounds();
             return m;
@@ -268,7 +269,7 @@ namespace AirFight
             HazeStrength = alive ? (0.003f * thr + 0.0022f * thr * thr) * (1f - 0.45f * lit) * (0.35f + 0.65f * eff) : 0f;
 
             // Orange flame at dry power, paler when the afterburner is lit.
-            Color flaC = Color.Lerp(new Color(1f, 0.58f, 0.22f, 1f), new Color(1f, 0.86f, 0.58f, 1f), lit);
+            Color flameColour = Color.Lerp(new Color(1f, 0.58f, 0.22f, 1f), new Color(1f, 0.86f, 0.58f, 1f), lit);
 
             Camera cam = Camera.main;
             Vector3 camPos = cam != null ? cam.transform.position : Vector3.zero;
@@ -288,8 +289,8 @@ namespace AirFight
                     if (showFlame)
                     {
                         p.flame.transform.localScale = new Vector3(1f, 1f, FlameLength);
-                        flaC.a = FlameIntensity;
-                        _mpb.SetColor("_Color", flaC);
+                        flameColour.a = FlameIntensity;
+                        _mpb.SetColor("_Color", flameColour);
                         _mpb.SetFloat("_Scroll", ab ? 3.6f : 1.2f);
                         p.flame.SetPropertyBlock(_mpb);
                     }
@@ -318,13 +319,13 @@ namespace AirFight
             if (_glow != null)
             {
                 // The glow ranges from 5.4 * lit to 7.6 * lit.
-                float gi = lit > 0.02f ? (5.4f + 2.2f * flick) * lit : 0f;
+                float glowIntensity = lit > 0.02f ? (5.4f + 2.2f * flick) * lit : 0f;
                 // Its 90 m cut-off is shorter than the 160 m HazeRange.
                 bool nearLight = !hasCam || Vector3.Distance(camPos, transform.position) < 90f;
-                _glow.enabled = gi > 0.05f && nearLight;
+                _glow.enabled = glowIntensity > 0.05f && nearLight;
                 if (_glow.enabled)
                 {
-                    _glow.intensity = gi;
+                    _glow.intensity = glowIntensity;
                     // Placed at the first nozzle.
                     _glow.transform.position = _noz[0].tf != null ? _noz[0].tf.position : transform.position;
                 }
