@@ -44,11 +44,11 @@ namespace AirFight
         public static MachRings Attach(Aircraft ac)
         {
             if (ac == null || ac.core == null || !ac.core.isJet) return null;
-            MachRings mr = ac.GetComponent<MachRings>();
-            if (mr == null) mr = ac.gameObject.AddComponent<MachRings>();
-            mr._ac = ac;
-            mr.Build();
-            return mr;
+            MachRings rings = ac.GetComponent<MachRings>();
+            if (rings == null) rings = ac.gameObject.AddComponent<MachRings>();
+            rings._ac = ac;
+            rings.Build();
+            return rings;
         }
 
         private void Awake()
@@ -141,17 +141,17 @@ namespace AirFight
 
             // All shells share one mesh and both discs share another. Each aircraft builds its own
             // pair.
-            Mesh sh = _shellMesh = ShellMesh(28, 10);
-            Mesh disc = _discMesh = DiscMesh(28);
+            _shellMesh = ShellMesh(28, 10);
+            _discMesh = DiscMesh(28);
             _layers = new Layer[]
             {
                 // Three shells at decreasing radius, length and brightness.
-                Make("ShockEnvelope_Outer", sh,   1.00f, 1.00f, 0.00f, 0.40f, 0.85f, 0f,   false),
-                Make("ShockEnvelope_Mid",   sh,   0.78f, 0.86f, 0.05f, 0.33f, 1.30f, 1.7f, false),
-                Make("ShockEnvelope_Inner", sh,   0.54f, 0.66f, 0.10f, 0.26f, 1.95f, 3.1f, false),
+                Make("ShockEnvelope_Outer", _shellMesh, 1.00f, 1.00f, 0.00f, 0.40f, 0.85f, 0f,   false),
+                Make("ShockEnvelope_Mid",   _shellMesh, 0.78f, 0.86f, 0.05f, 0.33f, 1.30f, 1.7f, false),
+                Make("ShockEnvelope_Inner", _shellMesh, 0.54f, 0.66f, 0.10f, 0.26f, 1.95f, 3.1f, false),
                 // Two discs near the nose.
-                Make("ShockEnvelope_DiscA", disc, 0.70f, 1.00f, 0.30f, 0.20f, 1.15f, 0.8f, true),
-                Make("ShockEnvelope_DiscB", disc, 0.52f, 1.00f, 0.58f, 0.15f, 1.60f, 2.4f, true),
+                Make("ShockEnvelope_DiscA", _discMesh,  0.70f, 1.00f, 0.30f, 0.20f, 1.15f, 0.8f, true),
+                Make("ShockEnvelope_DiscB", _discMesh,  0.52f, 1.00f, 0.58f, 0.15f, 1.60f, 2.4f, true),
             };
             Visible = false;
         }
@@ -209,22 +209,22 @@ namespace AirFight
             float time = Time.time;
             for (int i = 0; i < _layers.Length; i++)
             {
-                Layer L = _layers[i];
-                if (L.tr == null) continue;
+                Layer layer = _layers[i];
+                if (layer.tr == null) continue;
                 // Slight breathing of each layer.
-                float breath = 1f + 0.055f * Mathf.Sin(time * (5.1f + i * 0.83f) + L.phase);
-                float r = widen * L.radius * breath;
-                float len = _length * L.length;
+                float breath = 1f + 0.055f * Mathf.Sin(time * (5.1f + i * 0.83f) + layer.phase);
+                float r = widen * layer.radius * breath;
+                float len = _length * layer.length;
                 // Shells are squashed to 0.88 vertically on top of the mesh's 0.86. Discs are
                 // flat, so their Z scale stays 1.
-                L.tr.localScale = L.disc ? new Vector3(r, r, 1f) : new Vector3(r, r * 0.88f, len);
-                L.tr.localPosition = new Vector3(0f, 0f, _frontZ - L.zFrac * _length);
+                layer.tr.localScale = layer.disc ? new Vector3(r, r, 1f) : new Vector3(r, r * 0.88f, len);
+                layer.tr.localPosition = new Vector3(0f, 0f, _frontZ - layer.zFrac * _length);
 
                 // Example: the outer layer goes from 0.344 at the threshold to 0.432 at full
                 // speed, before breathing.
-                float a = L.alpha * (0.86f + 0.22f * t) * breath;
-                L.mat.SetColor("_Color", new Color(1f, 1f, 1f, Mathf.Clamp01(a)));
-                L.mat.SetFloat("_FlowSpeed", L.flow * (0.9f + 0.55f * t));
+                float a = layer.alpha * (0.86f + 0.22f * t) * breath;
+                layer.mat.SetColor("_Color", new Color(1f, 1f, 1f, Mathf.Clamp01(a)));
+                layer.mat.SetFloat("_FlowSpeed", layer.flow * (0.9f + 0.55f * t));
             }
         }
 
