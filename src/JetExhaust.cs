@@ -97,7 +97,7 @@ namespace AirFight
             {
                 GameObject nozzle = new GameObject("Nozzle" + i);
                 nozzle.transform.SetParent(transform, false);
-                float x = count > 1 ? (i - (count - 1) * 0.5f) * 2f * boomX : 0f;
+                float x = (i - (count - 1) * 0.5f) * 2f * boomX;
                 nozzle.transform.localPosition = new Vector3(x, ny, zBack);
                 nozzle.transform.localRotation = Quaternion.identity;
                 nozzle.transform.localScale = new Vector3(radius, radius, 1f);
